@@ -107,12 +107,12 @@ namespace checksum
                     }
 
                     // using the OutputStream
-                    using (BinaryWriter r = new BinaryWriter(fs))
+                    using (BinaryWriter writer = new BinaryWriter(fs))
                     {
-                        r.Write(data, 0, data.Length);
-                        r.Flush();
-                        r.BaseStream.Dispose();
-                        r.Close();
+                        writer.Write(data, 0, data.Length);
+                        writer.Flush();
+                        writer.BaseStream.Dispose();
+                        writer.Close();
                     }
                     fs.Dispose();
                     data = null;
